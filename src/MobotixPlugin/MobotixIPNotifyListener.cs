@@ -1,0 +1,87 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using DataCodec;
+using IR.Integriti.Integration.Interface;
+using MobotixPlugin.PluginDescription.MobotixPersistedConnection;
+
+namespace MobotixPlugin
+{
+    public class MobotixIPNotifyListener
+    {
+        private MobotixConnectionDetails _communicationDetails;
+
+        private TcpListener _tcpListener;
+
+        private ManualResetEvent _doneEvent;
+
+        private Thread _listenThread;
+
+        private volatile bool _isRunning;
+
+        public MobotixIPNotifyListener(MobotixConnectionDetails details)
+        {
+            _communicationDetails = details;
+            _tcpListener = new TcpListener(IPAddress.Any, NotifyPortAccessor.Invoke(SingletonHolder44.Invoke(_communicationDetails)));
+            _doneEvent = new ManualResetEvent(initialState: false);
+        }
+
+        public void Start()
+        {
+            _tcpListener.Start();
+            _isRunning = true;
+            _listenThread = new Thread(ListenForClients);
+            _listenThread.IsBackground = true;
+            _listenThread.Start();
+        }
+
+        private void ListenForClients()
+        {
+            while (_isRunning)
+            {
+                _doneEvent.Reset();
+                _tcpListener.BeginAcceptTcpClient(OnAcceptCallback, _tcpListener);
+                _doneEvent.WaitOne();
+            }
+        }
+
+        private void OnAcceptCallback(IAsyncResult ar)
+        {
+            if (ar.AsyncState is TcpListener tcpListener)
+            {
+                if (_isRunning && tcpListener.Server.IsBound)
+                {
+                    TcpClient tcpClient = tcpListener.EndAcceptTcpClient(ar);
+                    byte[] bytes = new byte[256];
+                    string text = null;
+                    NetworkStream networkStream = tcpClient.GetStream();
+                    int count;
+                    while ((count = networkStream.Read(bytes, 0, bytes.Length)) != 0)
+                    {
+                        text += Encoding.ASCII.GetString(bytes, 0, count);
+                    }
+                    EventLogger.Invoke(HostAccessor.Invoke(_communicationDetails), LogLevel.Warning, Formatter.Format(StringTable.ReadString(492), new object[2]
+                    {
+                        NameAccessor.Invoke(DeviceAccessor.Invoke(_communicationDetails)),
+                        text
+                    }), DeviceAccessor.Invoke(_communicationDetails), null, Transitions.DeviceStateChanged, Levels.Warning, DateTimeOffset.Now);
+                    if (SingletonHolder31.Invoke(SingletonHolder44.Invoke(_communicationDetails)))
+                    {
+                        SingletonHolder11.Invoke(HostAccessor.Invoke(_communicationDetails), IdAccessor.Invoke(DeviceAccessor.Invoke(_communicationDetails)), InterfaceTypes.DeviceState.Met, text);
+                    }
+                    tcpClient.Close();
+                    _doneEvent.Set();
+                }
+            }
+        }
+
+        public void Stop()
+        {
+            _isRunning = false;
+            _doneEvent.Set();
+            _tcpListener.Stop();
+        }
+    }
+}

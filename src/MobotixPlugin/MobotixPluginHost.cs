@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using DataCodec;
+using IR.Integriti.Integration.Interface;
+
+namespace MobotixPlugin
+{
+    public class MobotixPluginHost : IPluginHost
+    {
+        public List<IPluginDescription> GetPluginDescriptors()
+        {
+            return new List<IPluginDescription> { DescriptionFactory.Create() };
+        }
+    }
+}
