@@ -1,5 +1,5 @@
-using IR.Integration.Util;
-using IR.Integriti.Integration.Interface;
+using IXLAVO.Integration.Util;
+using IXLAVO.Integriti.Integration.Interface;
 using DataCodec;
 using System;
 using System.Net;

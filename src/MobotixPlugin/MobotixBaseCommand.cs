@@ -1,12 +1,12 @@
-using IR.Integration.Util;
-using IR.Integriti.Integration.Interface;
+using IXLAVO.Integration.Util;
+using IXLAVO.Integriti.Integration.Interface;
 using DataCodec;
 using System;
 using System.Net;
 using System.Text;
 using System.IO;
 using System.Xml.Serialization;
-using System.Linq; using MobotixPlugin.PluginDescription.MobotixPersistedConnection;
+using System.Linq; using static MobotixPlugin.PluginDescription.MobotixPersistedConnection;
 namespace MobotixPlugin { public class MobotixEventCommand : BaseCommand
     { public MobotixEventCommand() : base() { }
         [Name("Message")]

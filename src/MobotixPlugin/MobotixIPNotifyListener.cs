@@ -4,8 +4,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using DataCodec;
-using IR.Integriti.Integration.Interface;
-using MobotixPlugin.PluginDescription.MobotixPersistedConnection;
+using IXLAVO.Integriti.Integration.Interface;
+using static MobotixPlugin.PluginDescription.MobotixPersistedConnection;
 
 namespace MobotixPlugin
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DataCodec;
-using IR.Integriti.Integration.Interface;
+using IXLAVO.Integriti.Integration.Interface;
 
 namespace MobotixPlugin
 {

@@ -1,5 +1,5 @@
 using IXLAVO.Integriti.Integration.Interface;
-using IXLAVO.Integriti.Integration.Interface.InterfaceTypes;
+using static IXLAVO.Integriti.Integration.Interface.InterfaceTypes;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -31,7 +31,7 @@ namespace MobotixPlugin
         public MobotixVideoViewer(DeviceInfo deviceInfo)
         {
             _deviceInfo = deviceInfo;
-            _deviceData = IntegrationSerializeHelper.DeserializeItem<MobotixCameraData>(deviceInfo.ConfigData);
+            _deviceData = IntegrationSerializeHelper.DeserializeItem<MobotixCameraData>(deviceInfo.DeviceData);
             _logger = new LoggingOracle(GetType().Name, MethodBase.GetCurrentMethod().Name, _deviceData.ToString());
             _videoErrorControl = new VideoErrorControl();
         }
@@ -288,7 +288,7 @@ namespace MobotixPlugin
             string url = "http://" + _deviceData.IpAddress + "/control?settime=";
             string url2 = "/control?gettime" + (int)javaTime.TotalSeconds;
 
-            string res = MxHttp.MxHttpGet(url, url2, _deviceData.Username, _deviceData.Password);
+            string res = MobotixHelpers.SendWebRequest(url, url2, _deviceData.Username, _deviceData.Password);
             foreach (string record in res.Split('\n'))
             {
                 if (record.Contains("cam.0.sec="))
@@ -364,7 +364,7 @@ namespace MobotixPlugin
                     throw new Exception(string.Format("Command {0} is not supported on device {1}", command, _deviceInfo.Name));
             }
 
-            string result = MxHttp.MxHttpGet(url, url2, _deviceData.Username, _deviceData.Password);
+            string result = MobotixHelpers.SendWebRequest(url, url2, _deviceData.Username, _deviceData.Password);
         }
 
         /// <summary>
@@ -377,7 +377,7 @@ namespace MobotixPlugin
             string url = "http://" + _deviceData.IpAddress + "/control?ptz=";
             string url2 = "cam.0.loadposition=" + preset;
 
-            string result = MxHttp.MxHttpGet(url, url2, _deviceData.Username, _deviceData.Password);
+            string result = MobotixHelpers.SendWebRequest(url, url2, _deviceData.Username, _deviceData.Password);
         }
 
         public void SendAudioCommand(AudioCommand command, int argument)

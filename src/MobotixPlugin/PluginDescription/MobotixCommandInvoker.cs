@@ -1,7 +1,7 @@
 using DataCodec;
 using IXLAVO.Integration.Util;
 using IXLAVO.Integriti.Integration.Interface;
-using IXLAVO.Integriti.Integration.Interface.InterfaceTypes;
+using static IXLAVO.Integriti.Integration.Interface.InterfaceTypes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,25 +23,25 @@ namespace MobotixPlugin.PluginDescription
                 case MobotixCommandType.SendEvent:
                     // The as cast yields null if the command data is of another type.
                     MobotixEventCommand eventCommand = commandData as MobotixEventCommand;
-                    logging.WriteToMonitorPoints(deviceInfo, commandType.GetEnumDescription(), $"MOBOTIX SEND EVENT COMMAND: {eventCommand.GetEvent()}");
+                    logging.WriteToMonitorPoints(deviceInfo, commandType.GetEnumDescription(), $"MOBOTIX SEND EVENT COMMAND: {eventCommand.Message}");
 
-                    MobotixControl.SendEventString(mobotixDeviceData.IPAddress, mobotixDeviceData.Port, eventCommand.GetEvent(), logging);
+                    MobotixHelpers.SendTcpMessage(mobotixDeviceData.IpAddress, mobotixDeviceData.SendPort, eventCommand.Message, logging);
 
                     return true; /*No errors*/
                 case MobotixCommandType.SetOutputState:
                     MobotixSetOutputCommand setOutputCommand = commandData as MobotixSetOutputCommand;
-                    logging.WriteToMonitorPoints(deviceInfo, commandType.GetEnumDescription(), $"Mobotix setoutput command received: Switch:{setOutputCommand.State} Duration:{setOutputCommand.Duration} Output:{setOutputCommand.Output}");
+                    logging.WriteToMonitorPoints(deviceInfo, commandType.GetEnumDescription(), $"Mobotix setoutput command received: Switch:{setOutputCommand.State} Duration:{setOutputCommand.Time} Output:{setOutputCommand.OutMask}");
 
                     if (setOutputCommand.State)
                     {
                         // A duration is appended only when it is greater than zero. With zero or a
                         // negative value, no duration is sent, for example Output2 instead of
                         // Output2 with a timed suffix.
-                        MobotixControl.SendRequest($"{mobotixDeviceData.IPAddress}/Output{setOutputCommand.Output}{(setOutputCommand.Duration > 0 ? $"? i{setOutputCommand.Duration}" : "")}", "", mobotixDeviceData.AdminLogin, mobotixDeviceData.AdminPass);
+                        MobotixHelpers.SendWebRequest($"http://{mobotixDeviceData.IpAddress}/Output{setOutputCommand.OutMask}{(setOutputCommand.Time > 0 ? $"? i{setOutputCommand.Time}" : "")}", "", mobotixDeviceData.Username, mobotixDeviceData.Password);
                     }
                     else
                     {
-                        MobotixControl.SendRequest($"{mobotixDeviceData.IPAddress}/Output {setOutputCommand.Output}{(setOutputCommand.Duration > 0 ? $"? i{setOutputCommand.Duration}" : "")}", "", mobotixDeviceData.AdminLogin, mobotixDeviceData.AdminPass);
+                        MobotixHelpers.SendWebRequest($"http://{mobotixDeviceData.IpAddress}/Output {setOutputCommand.OutMask}{(setOutputCommand.Time > 0 ? $"? i{setOutputCommand.Time}" : "")}", "", mobotixDeviceData.Username, mobotixDeviceData.Password);
                     }
 
                     return true;
@@ -94,7 +94,7 @@ namespace MobotixPlugin.PluginDescription
         {
             // A device that already has an initialized connection is left alone, so its listeners
             // are not opened twice.
-            if (Plugin.InitializedConnectionExists(deviceInfo.Id))
+            if (PersistedConnectionEnabled(deviceInfo.Id))
                 return;
 
             MobotixConnectionDetails connectionDetails = InitializeMobotixConnectionDetails(deviceInfo);
@@ -119,9 +119,9 @@ namespace MobotixPlugin.PluginDescription
 
             intializationDetails.DeviceInfo = deviceInfo;
 
-            // The alarm types come from the comma separated AlarmEvents setting in the camera
+            // The alarm types come from the comma separated ValidAlarms setting in the camera
             // data.
-            intializationDetails.ValidAlarmTypes = Misc.ConvertCommaSeparatedStringToEnumList<MobotixAlarmType>(mobotixDeviceData.AlarmEvents);
+            intializationDetails.ValidAlarmTypes = Misc.ConvertCommaSeparatedStringToEnumList<MobotixAlarmType>(mobotixDeviceData.ValidAlarms);
 
             intializationDetails.Logging = Utilities.CreateLoggingOracle(Plugin.IntegritiSystemInterface, HostInterfaceProvider.HostInterface, mobotixDeviceData.LoggingOptions);
              
@@ -154,14 +154,14 @@ namespace MobotixPlugin.PluginDescription
         {
             // Each listener is optional and is created only when its flag is set in the camera
             // data. With neither flag set, the connection succeeds without opening anything.
-            if (connectionDetails.LoginDetails.IPNotification)
+            if (connectionDetails.LoginDetails.EnableIPNotify)
             {
                 connectionDetails.IPNotifyListener = new MobotixIPNotifyListener(connectionDetails);
                 connectionDetails.IPNotifyListener.Start();
                 connectionDetails.Logging.Log(LogLevel.Info, $"Connected to listener for Mobotix Camera {connectionDetails.DeviceInfo.Name}");
             }
 
-            if (connectionDetails.LoginDetails.AlarmEventStateUpdate)
+            if (connectionDetails.LoginDetails.EnableAlarmUpdate)
             {
                 connectionDetails.AlarmUpdateListener = new MobotixAlarmUpdateListener(connectionDetails);
                 connectionDetails.AlarmUpdateListener.Start();
