@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using DataCodec;
 using IXLAVO.Integriti.Integration.Interface;
-using MobotixPlugin;
 using Xunit;
 
 // The plug-in keeps its host interface in static state, so tests run one at a time.
