@@ -71,8 +71,9 @@ namespace AxMXPEG_ACTIVEXLib
         {
             try
             {
+                var buffer = new byte[4096];
                 using (var client = new TcpClient(IP, Port))
-                    while (client.GetStream().Read(new byte[4096], 0, 4096) > 0) { }
+                    while (client.GetStream().Read(buffer, 0, buffer.Length) > 0) { }
             }
             catch (Exception) { }
             if (IsHandleCreated)
