@@ -7,10 +7,6 @@ using Xunit;
 
 namespace MobotixPlugin.Tests
 {
-    /// <summary>
-    /// No client ever connects to the listener: a received IP Notify message reaches the hidden
-    /// strings and ends the process.
-    /// </summary>
     public class PersistedConnectionTests
     {
         [Fact]
@@ -35,6 +31,28 @@ namespace MobotixPlugin.Tests
             Assert.Single(host.Lines, line => line.Contains("Comms confirmed"));
             Assert.Single(host.Lines, line => line.Contains("Comms stopped"));
             Assert.DoesNotContain(host.Lines, line => line.Contains("Error"));
+        }
+
+        [Fact]
+        public void ListenerGoesOnAfterAClientThatStallsOrResets()
+        {
+            var host = new RecordingHost();
+            IPluginDescription description = host.Describe();
+            int port = RecordingHost.FreePort();
+            DeviceInfo device = RecordingHost.Device(new MobotixCameraData { ReceivePort = port, EnableAlarmUpdate = false });
+            description.BeginPersistedConnection(device);
+
+            using (var stalled = new TcpClient("127.0.0.1", port))
+            {
+                new TcpClient("127.0.0.1", port) { LingerState = new LingerOption(true, 0) }.Close();
+                using (var message = new TcpClient("127.0.0.1", port))
+                    message.GetStream().Write(new byte[] { 65 }, 0, 1);
+
+                // Each client ends in a logged error; the message's comes from the hidden strings.
+                Assert.True(SpinWait.SpinUntil(() => host.Lines.Count(line => line.Contains("Error")) == 3, 15000));
+                Assert.Contains(host.Lines, line => line.Contains("type initializer"));
+            }
+            description.StopPersistedConnection(device.Id);
         }
 
         [Fact]

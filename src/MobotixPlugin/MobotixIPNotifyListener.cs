@@ -53,26 +53,39 @@ namespace MobotixPlugin
             {
                 if (_isRunning && tcpListener.Server.IsBound)
                 {
-                    TcpClient tcpClient = tcpListener.EndAcceptTcpClient(ar);
-                    byte[] bytes = new byte[256];
-                    string text = null;
-                    NetworkStream networkStream = tcpClient.GetStream();
-                    int count;
-                    while ((count = networkStream.Read(bytes, 0, bytes.Length)) != 0)
+                    TcpClient tcpClient = null;
+                    try
                     {
-                        text += Encoding.ASCII.GetString(bytes, 0, count);
+                        tcpClient = tcpListener.EndAcceptTcpClient(ar);
+                        byte[] bytes = new byte[256];
+                        string text = null;
+                        NetworkStream networkStream = tcpClient.GetStream();
+                        // A client that stays silent is dropped, so the next one can be accepted.
+                        networkStream.ReadTimeout = 10000;
+                        int count;
+                        while ((count = networkStream.Read(bytes, 0, bytes.Length)) != 0)
+                        {
+                            text += Encoding.ASCII.GetString(bytes, 0, count);
+                        }
+                        EventLogger.Invoke(HostAccessor.Invoke(_communicationDetails), LogLevel.Warning, Formatter.Format(StringTable.ReadString(492), new object[2]
+                        {
+                            NameAccessor.Invoke(DeviceAccessor.Invoke(_communicationDetails)),
+                            text
+                        }), DeviceAccessor.Invoke(_communicationDetails), null, Transitions.DeviceStateChanged, Levels.Warning, DateTimeOffset.Now);
+                        if (SingletonHolder31.Invoke(SingletonHolder44.Invoke(_communicationDetails)))
+                        {
+                            SingletonHolder11.Invoke(HostAccessor.Invoke(_communicationDetails), IdAccessor.Invoke(DeviceAccessor.Invoke(_communicationDetails)), InterfaceTypes.DeviceState.Met, text);
+                        }
                     }
-                    EventLogger.Invoke(HostAccessor.Invoke(_communicationDetails), LogLevel.Warning, Formatter.Format(StringTable.ReadString(492), new object[2]
+                    catch (Exception ex)
                     {
-                        NameAccessor.Invoke(DeviceAccessor.Invoke(_communicationDetails)),
-                        text
-                    }), DeviceAccessor.Invoke(_communicationDetails), null, Transitions.DeviceStateChanged, Levels.Warning, DateTimeOffset.Now);
-                    if (SingletonHolder31.Invoke(SingletonHolder44.Invoke(_communicationDetails)))
-                    {
-                        SingletonHolder11.Invoke(HostAccessor.Invoke(_communicationDetails), IdAccessor.Invoke(DeviceAccessor.Invoke(_communicationDetails)), InterfaceTypes.DeviceState.Met, text);
+                        _communicationDetails.Logging.LogError(_communicationDetails.DeviceInfo, ex);
                     }
-                    tcpClient.Close();
-                    _doneEvent.Set();
+                    finally
+                    {
+                        tcpClient?.Close();
+                        _doneEvent.Set();
+                    }
                 }
             }
         }
