@@ -11,12 +11,12 @@ namespace MobotixPlugin { public class MobotixAlarmUpdateListener
     { private MobotixPlugin.PluginDescription.MobotixPersistedConnection.MobotixConnectionDetails connectionDetails; private Thread listenerThread; private volatile bool stopRequested; public MobotixAlarmUpdateListener(MobotixPlugin.PluginDescription.MobotixPersistedConnection.MobotixConnectionDetails details) { connectionDetails = details; }
 
         /// <summary>
-        /// A Timeout of -1 means no timeout, so the response stream can stay open indefinitely for
-        /// the alarm feed. The request and response happen on the caller's thread, so connection or
-        /// auth failures throw from Start. Only the open response is handed to the background
-        /// thread, which will not keep the process alive.
+        /// A Timeout and ReadWriteTimeout of -1 mean no timeout, so the response stream can stay open
+        /// indefinitely for the alarm feed. The request and response happen on the caller's thread,
+        /// so connection or auth failures throw from Start. Only the open response is handed to the
+        /// background thread, which will not keep the process alive.
         /// </summary>
-        public void Start() { string url = DataCodec.StringTable.ReadString(1) + DataCodec.AddressGetter.Invoke(DataCodec.SingletonHolder44.Invoke(connectionDetails)) + DataCodec.StringTable.ReadString(16); string body = DataCodec.StringTable.ReadString(53); var bodyBytes = Encoding.UTF8.GetBytes(body); HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url); request.Method = DataCodec.StringTable.ReadString(90); request.KeepAlive = true; request.Timeout = -1; request.ContentType = DataCodec.StringTable.ReadString(99); request.ContentLength = bodyBytes.Length; CredentialCache credentials = new CredentialCache(); credentials.Add(new Uri(url), DataCodec.StringTable.ReadString(166), new NetworkCredential(DataCodec.UsernameGetter.Invoke(DataCodec.SingletonHolder44.Invoke(connectionDetails)), DataCodec.SingletonHolder26.Invoke(DataCodec.SingletonHolder44.Invoke(connectionDetails)))); request.Credentials = credentials; var requestStream = request.GetRequestStream(); requestStream.Write(bodyBytes, 0, bodyBytes.Length); requestStream.Close(); HttpWebResponse response = (HttpWebResponse)request.GetResponse(); listenerThread = new Thread(new ParameterizedThreadStart(AlarmUpdate)); listenerThread.IsBackground = true; listenerThread.Start(response); }
+        public void Start() { string url = DataCodec.StringTable.ReadString(1) + DataCodec.AddressGetter.Invoke(DataCodec.SingletonHolder44.Invoke(connectionDetails)) + DataCodec.StringTable.ReadString(16); string body = DataCodec.StringTable.ReadString(53); var bodyBytes = Encoding.UTF8.GetBytes(body); HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url); request.Method = DataCodec.StringTable.ReadString(90); request.KeepAlive = true; request.Timeout = -1; request.ReadWriteTimeout = -1; request.ContentType = DataCodec.StringTable.ReadString(99); request.ContentLength = bodyBytes.Length; CredentialCache credentials = new CredentialCache(); credentials.Add(new Uri(url), DataCodec.StringTable.ReadString(166), new NetworkCredential(DataCodec.UsernameGetter.Invoke(DataCodec.SingletonHolder44.Invoke(connectionDetails)), DataCodec.SingletonHolder26.Invoke(DataCodec.SingletonHolder44.Invoke(connectionDetails)))); request.Credentials = credentials; using (var requestStream = request.GetRequestStream()) { requestStream.Write(bodyBytes, 0, bodyBytes.Length); } HttpWebResponse response = (HttpWebResponse)request.GetResponse(); listenerThread = new Thread(new ParameterizedThreadStart(AlarmUpdate)); listenerThread.IsBackground = true; stopRequested = false; listenerThread.Start(response); }
 
         /// <summary>
         /// The flag is checked only between lines, so the reader stops after the next line arrives
@@ -26,9 +26,9 @@ namespace MobotixPlugin { public class MobotixAlarmUpdateListener
 
         /// <summary>
         /// ReadLine returning null means the camera closed the stream, which ends the loop. Blank
-        /// lines carry nothing and are skipped.
+        /// lines carry nothing and are skipped. A failed read or line is logged and ends the feed.
         /// </summary>
-        public void AlarmUpdate(Object data) { HttpWebResponse response = (HttpWebResponse)data; Stream responseStream = response.GetResponseStream(); StreamReader reader = new StreamReader(responseStream); stopRequested = false; while (!stopRequested) { string line = reader.ReadLine(); if (line == null) { break; } if (!line.Equals("")) { ProcessAlarmLine(line); } } reader.Close(); responseStream.Close(); response.Close(); }
+        public void AlarmUpdate(Object data) { HttpWebResponse response = (HttpWebResponse)data; Stream responseStream = response.GetResponseStream(); StreamReader reader = new StreamReader(responseStream); try { while (!stopRequested) { string line = reader.ReadLine(); if (line == null) { break; } if (!line.Equals("")) { ProcessAlarmLine(line); } } } catch (Exception ex) { connectionDetails.Logging.LogError(connectionDetails.DeviceInfo, ex); } finally { reader.Close(); responseStream.Close(); response.Close(); } }
 
         /// <summary>
         /// Fields are ';'-separated and matched by containment, then cut by the marker's length, so
