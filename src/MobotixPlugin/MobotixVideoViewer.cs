@@ -333,20 +333,20 @@ namespace MobotixPlugin
                 case PtzCommand.Left:
                     url2 = "l";
                     break;
-                case PtzCommand.HomePosition:
+                case PtzCommand.Right:
                     url2 = "r";
                     break;
                 case PtzCommand.Down:
-                    url2 = "u";
-                    break;
-                case PtzCommand.Up:
                     url2 = "d";
                     break;
+                case PtzCommand.Up:
+                    url2 = "u";
+                    break;
                 case PtzCommand.ZoomOut:
-                    url2 = "zi";
+                    url2 = "zo";
                     break;
                 case PtzCommand.ZoomIn:
-                    url2 = "zo";
+                    url2 = "zi";
                     break;
                 case PtzCommand.DiagonalDownLeft:
                     url2 = "dl";

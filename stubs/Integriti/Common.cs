@@ -57,6 +57,7 @@ namespace Integration.Common
                 case PtzCommand.ZoomIn: _zoom *= 1.25f; break;
                 case PtzCommand.ZoomOut: _zoom = Math.Max(1, _zoom / 1.25f); break;
                 case PtzCommand.Left: dx = 1; break;
+                case PtzCommand.Right: dx = -1; break;
                 case PtzCommand.Up: dy = 1; break;
                 case PtzCommand.Down: dy = -1; break;
                 case PtzCommand.DiagonalUpLeft: dx = 1; dy = 1; break;

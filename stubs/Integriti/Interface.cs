@@ -131,7 +131,7 @@ namespace IXLAVO.Integriti.Integration.Interface
 
     public enum PlaybackCommand { Stop, Show, Pause, Rewind, FastForward, FastRewind, Previous, Next, FireEventMotion }
 
-    public enum PtzCommand { Left, Up, Down, DiagonalUpLeft, DiagonalUpRight, DiagonalDownLeft, DiagonalDownRight, ZoomIn, ZoomOut, HomePosition }
+    public enum PtzCommand { Left, Right, Up, Down, DiagonalUpLeft, DiagonalUpRight, DiagonalDownLeft, DiagonalDownRight, ZoomIn, ZoomOut, HomePosition }
 
     public enum AudioCommand { EnableAmbientAudio, DisableAmbientAudio, EnableTwoWayAudio }
 }
