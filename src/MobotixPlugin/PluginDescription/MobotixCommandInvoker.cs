@@ -172,19 +172,20 @@ namespace MobotixPlugin.PluginDescription
         public static void StopPersistedConnection(Guid deviceId)
         {
             MobotixConnectionDetails unresponceDetails;
+            MobotixConnectionDetails persistedDetails;
 
             //Persisted connection found, but had a connection error when starting.
             lock (s_lockObject)
             {
                 if (s_unrespondingConnections.TryGetValue(deviceId, out unresponceDetails))
                     s_unrespondingConnections.Remove(deviceId);
-            }
 
-            // Persisted connection found (may be null if none exists).
-            if (s_activePersistedConnections.TryGetValue(deviceId, out MobotixConnectionDetails persistedDetails))
-            {
-                StopPersistedConnection(persistedDetails);
-                s_activePersistedConnections.Remove(deviceId);
+                // Persisted connection found (may be null if none exists).
+                if (s_activePersistedConnections.TryGetValue(deviceId, out persistedDetails))
+                {
+                    StopPersistedConnection(persistedDetails);
+                    s_activePersistedConnections.Remove(deviceId);
+                }
             }
 
             // The device may be found in either set. CommsStopped is written once, using whichever
