@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
-using DataCodec;
 using IXLAVO.Integriti.Integration.Interface;
 using Xunit;
 

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace MobotixPlugin
 
@@ -11,20 +12,20 @@ namespace MobotixPlugin
 		/// <summary>
 		/// Unknown alarm
 		/// </summary>
-		[global::DataCodec.Label("Unknown")]
+		[Description("Unknown")]
 		Unknown = 0,
 
 
 		/// <summary>
 		/// Inrusion detection
 		/// </summary>
-	    [global::DataCodec.Label("Passive Infra-red Detector")]
+	    [Description("Passive Infra-red Detector")]
 		PassiveIRDetector = 1,
 
 		/// <summary>
 		/// VMX Motion Alarms
 		/// </summary>
-		[global::DataCodec.Label("Video Motion Window")]
+		[Description("Video Motion Window")]
 		VideoMotionWindow = 2,
 
 		/// <summary>
@@ -33,43 +34,43 @@ namespace MobotixPlugin
 		/// keep existing numbers unchanged when adding kinds, because alarms stored or received by
 		/// number would otherwise map to a different kind.
 		/// </summary>
-		[global::DataCodec.Label("Video Motion Window 2")]
+		[Description("Video Motion Window 2")]
 		VideoMotionWindow2 = 3,
 
 		/// <summary>
 		/// Microphone noise detection alarm
 		/// </summary>
-		[global::DataCodec.Label("Microphone Noise Detection")]
+		[Description("Microphone Noise Detection")]
 		MicrophoneNoiseDetection = 4,
 
 		/// <summary>
 		/// Fired every x seconds. IE for 5 seconds - it would fire every 5 seconds and therefore be a heartbeat.
 		/// </summary>
-		[global::DataCodec.Label("Periodic Event")]
+		[Description("Periodic Event")]
 		PeriodicEvent = 5,
 
 		/// <summary>
 		/// Physical click of a device button
 		/// </summary>
-		[global::DataCodec.Label("User Click")]
+		[Description("User Click")]
 		UserClick = 6,
 
 		/// <summary>
 		/// Camera begins recording
 		/// </summary>
-		[global::DataCodec.Label("Recording Begin")]
+		[Description("Recording Begin")]
 		RecordingBegin = 7,
 
 		/// <summary>
 		/// Camera ends recording
 		/// </summary>
-		[global::DataCodec.Label("Recording End")]
+		[Description("Recording End")]
 		RecordingEnd = 8,
 
 		/// <summary>
 		/// Camera history image
 		/// </summary>
-		[global::DataCodec.Label("Recording History Image")]
+		[Description("Recording History Image")]
 		RecordingHistoryImage = 9,
 
 	}

@@ -1,6 +1,6 @@
 using IXLAVO.Integration.Util;
 using IXLAVO.Integriti.Integration.Interface;
-using DataCodec;
+using System.ComponentModel;
 using System;
 using System.Net;
 using System.Text;
@@ -61,37 +61,37 @@ namespace MobotixPlugin { public class MobotixAlarmUpdateListener
 
         [Integriti("Connection")]
         [Name("Connection Port")]
-        [Label("The Port used to connect to the Camera for viewing footage. This is 80 by default.\r\nThis port should be configured in the Integriti Integration Server and any Integriti Client Machine's firewalls to allow it to be used.")] public int Port { get; set; }
+        [Description("The Port used to connect to the Camera for viewing footage. This is 80 by default.\r\nThis port should be configured in the Integriti Integration Server and any Integriti Client Machine's firewalls to allow it to be used.")] public int Port { get; set; }
 
         /// <summary>
         /// The username is stored in the base Name, so setting either changes both.
         /// </summary>
         public string Username { get { return base.Name; } set { base.Name = value; } }
 
-        [Label("The Port used to connect to the Camera for sending commands. This is 8000 by default.\r\nThis port should be configured in the Integriti Integration Server's firewall to allow it to be used.")]
+        [Description("The Port used to connect to the Camera for sending commands. This is 8000 by default.\r\nThis port should be configured in the Integriti Integration Server's firewall to allow it to be used.")]
         [Name("Send Port")]
         [Integriti("Monitoring")] public int SendPort { get; set; }
 
         [Integriti("Monitoring")]
         [Name("IP Notify Receive Port")]
-        [Label("The Port used to connect to the Camera for receiving IP notify events. This is 8000 by default.\r\nThis port should be configured in the Integriti Integration Server's firewall to allow it to be used.")] public int ReceivePort { get; set; }
+        [Description("The Port used to connect to the Camera for receiving IP notify events. This is 8000 by default.\r\nThis port should be configured in the Integriti Integration Server's firewall to allow it to be used.")] public int ReceivePort { get; set; }
 
         [Name("Enable Alarm Update")]
         [Integriti("Monitoring")]
-        [Label("Set to true to enable receiving of alarms from the camera's Alarm Update feature.\r\nAlarms will only be received when 'Maintain Persisted Connection' is selected.")] public bool EnableAlarmUpdate { get; set; }
+        [Description("Set to true to enable receiving of alarms from the camera's Alarm Update feature.\r\nAlarms will only be received when 'Maintain Persisted Connection' is selected.")] public bool EnableAlarmUpdate { get; set; }
 
-        [Label("Allows the types of Alarms received from the Server to be filtered based on event type.\r\nSelect the alarm types to be monitored from the dropdown list.")]
+        [Description("Allows the types of Alarms received from the Server to be filtered based on event type.\r\nSelect the alarm types to be monitored from the dropdown list.")]
         [Name("Valid Alarms")]
         [EnumList(typeof(MobotixAlarmType))]
         [Integriti("Monitoring")] public string ValidAlarms { get; set; }
 
         [Name("Enable IP Notify")]
-        [Label("Set to true to enable receiving of events from the camera's IP Notify feature.\r\nEvents will only be received when 'Maintain Persisted Connection' is selected.")]
+        [Description("Set to true to enable receiving of events from the camera's IP Notify feature.\r\nEvents will only be received when 'Maintain Persisted Connection' is selected.")]
         [Integriti("Monitoring")] public bool EnableIPNotify { get; set; }
 
         [Integriti("Monitoring")]
         [Name("Set Summary Text On IP Notify")]
-        [Label("Set to true to update the camera's status and summary text when an IP Notify message is received from the camera.")] public bool SetStatusOnIPNotify { get; set; } }
+        [Description("Set to true to update the camera's status and summary text when an IP Notify message is received from the camera.")] public bool SetStatusOnIPNotify { get; set; } }
 
     /// <summary>
     /// Without these, XmlSerializer cannot write or read derived commands held through a

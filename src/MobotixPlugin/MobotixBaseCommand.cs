@@ -1,6 +1,6 @@
 using IXLAVO.Integration.Util;
 using IXLAVO.Integriti.Integration.Interface;
-using DataCodec;
+using System.ComponentModel;
 using System;
 using System.Net;
 using System.Text;
@@ -10,41 +10,41 @@ using System.Linq; using static MobotixPlugin.PluginDescription.MobotixPersisted
 namespace MobotixPlugin { public class MobotixEventCommand : BaseCommand
     { public MobotixEventCommand() : base() { }
         [Name("Message")]
-        [Label("Enter the message to send with the event to Mobotix.")]
+        [Description("Enter the message to send with the event to Mobotix.")]
         [Integriti("Command Details")] public string Message { get; set; } }
 
     public class MobotixSetOutputCommand : BaseCommand
     { public MobotixSetOutputCommand() : base() { }
         [Name("State")]
-        [Label("Set as true to set the selected outputs to High, and false to set the selected outputs to Low")]
+        [Description("Set as true to set the selected outputs to High, and false to set the selected outputs to Low")]
         [Integriti("Command Details")] public bool State { get; set; }
 
         /// <summary>
         /// Duration before the output reverts.
         /// </summary>
         [Name("Change Time (Seconds)")]
-        [Label("Optionally select the number of seconds to change the output state for before it changes back")]
+        [Description("Optionally select the number of seconds to change the output state for before it changes back")]
         [Integriti("Command Details")] public int Time { get; set; }
 
         /// <summary>
         /// Bitmask of outputs, e.g. 0x3 = 0b11 selects outputs 1 and 2.
         /// </summary>
         [Name("Output Mask")]
-        [Label("Use the Output Mask to select which outputs should be set to the selected state (0x1 is output 1, 0x2 is output 2, 0x3 is output 1 and output 2)")]
+        [Description("Use the Output Mask to select which outputs should be set to the selected state (0x1 is output 1, 0x2 is output 2, 0x3 is output 1 and output 2)")]
         [Integriti("Command Details")] public string OutMask { get; set; }
 
     }
 
     public static class MobotixHelpers
     { public static void SendTcpMessage(string address, int port, string message, LoggingOracle loggingOracle)
-        { using (var client = new System.Net.Sockets.TcpClient(address, port)) { DataCodec.SingletonHolder15.Invoke(loggingOracle, DataCodec.LogLevel.Debug, DataCodec.StringTable.ReadString(291));
+        { using (var client = new System.Net.Sockets.TcpClient(address, port)) { DataCodec.SingletonHolder15.Invoke(loggingOracle, LogLevel.Debug, DataCodec.StringTable.ReadString(291));
                 // A null message still connects and closes, without sending any bytes.
                 if (message != null)
-                { DataCodec.SingletonHolder15.Invoke(loggingOracle, DataCodec.LogLevel.Debug, DataCodec.StringTable.ReadString(358));
+                { DataCodec.SingletonHolder15.Invoke(loggingOracle, LogLevel.Debug, DataCodec.StringTable.ReadString(358));
                     var data = Encoding.UTF8.GetBytes(message);
                     client.GetStream().Write(data, 0, data.Length); }
 
-                DataCodec.SingletonHolder15.Invoke(loggingOracle, DataCodec.LogLevel.Debug, DataCodec.StringTable.ReadString(425));
+                DataCodec.SingletonHolder15.Invoke(loggingOracle, LogLevel.Debug, DataCodec.StringTable.ReadString(425));
                 client.GetStream().Close();
                 client.Close(); } }
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using DataCodec;
 using IXLAVO.Integriti.Integration.Interface;
 using MobotixPlugin;
 using MobotixPlugin.PluginDescription;

@@ -5,10 +5,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using DataCodec;
 
 namespace IXLAVO.Integriti.Integration.Interface
 {
+    public enum LogLevel { Debug, Internal, Info, ConnectionOpenResult, Warning, Error }
+
     public interface IPluginHost
     {
         List<IPluginDescription> GetPluginDescriptors();

@@ -8,7 +8,6 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using DataCodec;
 using IXLAVO.Integriti.Integration.Interface;
 
 namespace IXLAVO.Integration.Util
@@ -44,7 +43,7 @@ namespace IXLAVO.Integration.Util
     }
 
     /// <summary>
-    /// Shows each enum value by its Label.
+    /// Shows each enum value by its Description.
     /// </summary>
     public class CommandTypeConverter : EnumConverter
     {
@@ -61,12 +60,12 @@ namespace IXLAVO.Integration.Util
     public static class EnumExtensions
     {
         /// <summary>
-        /// The value's Label text, else its name.
+        /// The value's Description text, else its name.
         /// </summary>
         public static string GetEnumDescription(this Enum value)
         {
-            LabelAttribute label = value.GetType().GetField(value.ToString())?.GetCustomAttribute<LabelAttribute>();
-            return label != null ? label.Text : value.ToString();
+            DescriptionAttribute description = value.GetType().GetField(value.ToString())?.GetCustomAttribute<DescriptionAttribute>();
+            return description != null ? description.Description : value.ToString();
         }
     }
 

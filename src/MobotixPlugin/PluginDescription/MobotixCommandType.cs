@@ -1,7 +1,6 @@
 using IXLAVO.Integration.Util;
 using System.ComponentModel;
 using System.Linq;
-using DataCodec;
 
 namespace MobotixPlugin.PluginDescription
 {
@@ -15,7 +14,7 @@ namespace MobotixPlugin.PluginDescription
         /// <summary>
         /// Simulate a click from the button - send a Mobotix event
         /// </summary>
-        [Label("Send Event")]
+        [Description("Send Event")]
         [CommandDataType(typeof(MobotixEventCommand))]
         [CommandSupportedDeviceTypes(IXLAVO.Integriti.Integration.Interface.InterfaceTypes.DeviceType.Camera)]
         SendEvent = 1,
@@ -23,7 +22,7 @@ namespace MobotixPlugin.PluginDescription
         /// <summary>
         /// Set the state of an output (eg. relay)
         /// </summary>
-        [Label("Set Output State")]
+        [Description("Set Output State")]
         [CommandDataType(typeof(MobotixSetOutputCommand))]
         [CommandSupportedDeviceTypes(IXLAVO.Integriti.Integration.Interface.InterfaceTypes.DeviceType.Camera)]
         SetOutputState = 2,
