@@ -37,14 +37,14 @@ namespace MobotixPlugin { public class MobotixEventCommand : BaseCommand
 
     public static class MobotixHelpers
     { public static void SendTcpMessage(string address, int port, string message, LoggingOracle loggingOracle)
-        { using (var client = new System.Net.Sockets.TcpClient(address, port)) { DataCodec.SingletonHolder15.Invoke(loggingOracle, LogLevel.Debug, DataCodec.StringTable.ReadString(291));
+        { using (var client = new System.Net.Sockets.TcpClient(address, port)) { loggingOracle.Log(LogLevel.Debug, DataCodec.StringTable.ReadString(291));
                 // A null message still connects and closes, without sending any bytes.
                 if (message != null)
-                { DataCodec.SingletonHolder15.Invoke(loggingOracle, LogLevel.Debug, DataCodec.StringTable.ReadString(358));
+                { loggingOracle.Log(LogLevel.Debug, DataCodec.StringTable.ReadString(358));
                     var data = Encoding.UTF8.GetBytes(message);
                     client.GetStream().Write(data, 0, data.Length); }
 
-                DataCodec.SingletonHolder15.Invoke(loggingOracle, LogLevel.Debug, DataCodec.StringTable.ReadString(425));
+                loggingOracle.Log(LogLevel.Debug, DataCodec.StringTable.ReadString(425));
                 client.GetStream().Close();
                 client.Close(); } }
 

@@ -24,7 +24,7 @@ namespace MobotixPlugin
         public MobotixIPNotifyListener(MobotixConnectionDetails details)
         {
             _communicationDetails = details;
-            _tcpListener = new TcpListener(IPAddress.Any, NotifyPortAccessor.Invoke(SingletonHolder44.Invoke(_communicationDetails)));
+            _tcpListener = new TcpListener(IPAddress.Any, _communicationDetails.LoginDetails.ReceivePort);
             _doneEvent = new ManualResetEvent(initialState: false);
         }
 
@@ -67,14 +67,10 @@ namespace MobotixPlugin
                         {
                             text += Encoding.ASCII.GetString(bytes, 0, count);
                         }
-                        EventLogger.Invoke(HostAccessor.Invoke(_communicationDetails), LogLevel.Warning, Formatter.Format(StringTable.ReadString(492), new object[2]
+                        _communicationDetails.Logging.HostInterface.LogEvent(LogLevel.Warning, string.Format(StringTable.ReadString(492), _communicationDetails.DeviceInfo.Name, text), _communicationDetails.DeviceInfo, null, Transitions.DeviceStateChanged, Levels.Warning, DateTimeOffset.Now);
+                        if (_communicationDetails.LoginDetails.SetStatusOnIPNotify)
                         {
-                            NameAccessor.Invoke(DeviceAccessor.Invoke(_communicationDetails)),
-                            text
-                        }), DeviceAccessor.Invoke(_communicationDetails), null, Transitions.DeviceStateChanged, Levels.Warning, DateTimeOffset.Now);
-                        if (SingletonHolder31.Invoke(SingletonHolder44.Invoke(_communicationDetails)))
-                        {
-                            SingletonHolder11.Invoke(HostAccessor.Invoke(_communicationDetails), IdAccessor.Invoke(DeviceAccessor.Invoke(_communicationDetails)), InterfaceTypes.DeviceState.Met, text);
+                            _communicationDetails.Logging.HostInterface.SetDeviceState(_communicationDetails.DeviceInfo.Id, InterfaceTypes.DeviceState.Met, text);
                         }
                     }
                     catch (Exception ex)
