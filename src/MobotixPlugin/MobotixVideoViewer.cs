@@ -165,7 +165,7 @@ namespace MobotixPlugin
 
             _logger.Log(_deviceInfo);
 
-            var result = Live(true);
+            Live(true);
             _streamMode = StreamMode.Live;
         }
 
@@ -230,7 +230,7 @@ namespace MobotixPlugin
                 // A zero from search, when no matching record is found, is passed on as the event
                 // number unchanged.
                 int sec = search(_lastGotoTime);
-                int result = MxPeg.navGotoEventNo(sec, 0);
+                MxPeg.navGotoEventNo(sec, 0);
                 _gotoTimeChanged = false;
             }
 
@@ -245,7 +245,7 @@ namespace MobotixPlugin
                     break;
 
                 case PlaybackCommand.Show:
-                    int playResult = MxPeg.navPlay();
+                    MxPeg.navPlay();
                     break;
 
                 case PlaybackCommand.Rewind:
@@ -254,15 +254,15 @@ namespace MobotixPlugin
 
 
                 case PlaybackCommand.FastForward:
-                    int fastResult = MxPeg.navPlayFF();
+                    MxPeg.navPlayFF();
                     break;
 
                 case PlaybackCommand.FastRewind:
-                    int rewResult = MxPeg.navPlayREW();
+                    MxPeg.navPlayREW();
                     break;
 
                 case PlaybackCommand.Previous:
-                    int backResult = MxPeg.navGotoPrev();
+                    MxPeg.navGotoPrev();
                     break;
 
                 case PlaybackCommand.Next:
@@ -283,10 +283,10 @@ namespace MobotixPlugin
         {
             // Seconds since the Unix epoch in UTC, truncated to int; for example 1970-01-02 00:00
             // UTC gives 86400.
-            TimeSpan javaTime = _lastGotoTime.ToUniversalTime() - new DateTime(1970, 1, 1);
+            TimeSpan unixTime = _lastGotoTime.ToUniversalTime() - new DateTime(1970, 1, 1);
 
             string url = "http://" + _deviceData.IpAddress + "/control?settime=";
-            string url2 = "/control?gettime" + (int)javaTime.TotalSeconds;
+            string url2 = "/control?gettime" + (int)unixTime.TotalSeconds;
 
             string res = MobotixHelpers.SendWebRequest(url, url2, _deviceData.Username, _deviceData.Password);
             foreach (string record in res.Split('\n'))
@@ -364,7 +364,7 @@ namespace MobotixPlugin
                     throw new Exception(string.Format("Command {0} is not supported on device {1}", command, _deviceInfo.Name));
             }
 
-            string result = MobotixHelpers.SendWebRequest(url, url2, _deviceData.Username, _deviceData.Password);
+            MobotixHelpers.SendWebRequest(url, url2, _deviceData.Username, _deviceData.Password);
         }
 
         /// <summary>
@@ -377,7 +377,7 @@ namespace MobotixPlugin
             string url = "http://" + _deviceData.IpAddress + "/control?ptz=";
             string url2 = "cam.0.loadposition=" + preset;
 
-            string result = MobotixHelpers.SendWebRequest(url, url2, _deviceData.Username, _deviceData.Password);
+            MobotixHelpers.SendWebRequest(url, url2, _deviceData.Username, _deviceData.Password);
         }
 
         public void SendAudioCommand(AudioCommand command, int argument)
